@@ -34,7 +34,7 @@ namespace DalroTo.Common.Localization
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "VallaLia.cpp", 45, "Language '{0}' configured.", strConfigLang);
 
             // Fall back if configured language is not supported by the system
-            CultureInfo[] installing = CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures);
+            CultureInfo[] installing = CultureInfo.GetCultures(CultureTypes.SpecificCultures);
             for (int j = 0; j < installing.Length; j++)
             {
                 CultureInfo culture = installing[j];
@@ -62,16 +62,16 @@ namespace DalroTo.Common.Localization
             // find the file name of the client application      
             string strModuleFileName = callingAssembly;
             // Splits the path into folder, base name and extension. For example, C:\App\Tool.exe
-            // gives a backslash index of 6 and a dot index of 11, so the name is "Tool" and the
-            // extension is ".exe". A path with no backslash yields no language.
-            int nFileNameIndex = strModuleFileName.LastIndexOf('\\');
+            // gives a separator index of 6 and a dot index of 11, so the name is "Tool" and the
+            // extension is ".exe". A path with no directory separator yields no language.
+            int nFileNameIndex = strModuleFileName.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
             if (nFileNameIndex < 0)
             {
                 return null;
             }
 
             int nFileExtIndex = strModuleFileName.LastIndexOf('.');
-            // A dot that comes before the last backslash belongs to a folder name, so the file is
+            // A dot that comes before the last separator belongs to a folder name, so the file is
             // treated as having no extension.
             if ((nFileExtIndex < 0) || (nFileExtIndex < nFileNameIndex))
             {

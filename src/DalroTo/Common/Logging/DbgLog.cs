@@ -83,10 +83,10 @@ namespace DalroTo.Common.Logging
                 try
                 {
                     // The library is expected beside the calling assembly, so "C:\App\Print.exe"
-                    // becomes "C:\App\NLog.dll". Only a backslash counts as a separator, and a
-                    // path with none past the first character gives up.
+                    // becomes "C:\App\NLog.dll". Only the platform's directory separator counts,
+                    // and a path with none past the first character gives up.
                     String nlogLibraryPathName = Assembly.GetCallingAssembly().Location;
-                    Int32  lastIndexPos = nlogLibraryPathName.LastIndexOf('\\');
+                    Int32  lastIndexPos = nlogLibraryPathName.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
 
                     if ( lastIndexPos > 0 )
                     {

@@ -1,0 +1,8 @@
+namespace Cyrarix.Tools.PrintTicket
+{
+    public enum DatabaseType
+    {
+        EncryptedAndCompressedDll,
+        NativeXml
+    }
+}
