@@ -251,6 +251,16 @@ namespace Cyrarix.Tools.PrintTicket
             return retVal;
         }
 
+        public IList<PrintTicketPrinterInfo> GetPrinters()
+        {
+            IList<PrintTicketPrinterInfo> retVal = new List<PrintTicketPrinterInfo>();
+            foreach (XmlNode el in mXml.SelectNodes("/ticketBundle/ticket"))
+            {
+                retVal.Add(new VirtualPrintTicketPrinterInfo(el));
+            }
+            return retVal;
+        }
+
         private void FinalizeDocument()
         {
             (mHashNode as XmlElement).SetAttribute("value", GenerateHash(mXml));

@@ -187,9 +187,11 @@ namespace DalroTo.Common.Localization
                 IEnumerator sectionGroups = config.SectionGroups.GetEnumerator();
                 while (sectionGroups.MoveNext())
                 {
-                    ConfigurationSectionGroup sectionGroup = (ConfigurationSectionGroup)sectionGroups.Current;
-                    // Groups that are not declared in this file are skipped.
-                    if (!sectionGroup.IsDeclared)
+                    // Mono enumerates the group names rather than the groups.
+                    ConfigurationSectionGroup sectionGroup = sectionGroups.Current as ConfigurationSectionGroup ?? config.SectionGroups[(string)sectionGroups.Current];
+                    // Groups that are not declared in this file are skipped. Mono reports no group as
+                    // declared, so there the settings groups are read.
+                    if (!sectionGroup.IsDeclared && !(sectionGroup is UserSettingsGroup || sectionGroup is ApplicationSettingsGroup))
                     {
                         continue;
                     }

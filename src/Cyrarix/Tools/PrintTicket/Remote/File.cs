@@ -49,6 +49,7 @@ namespace Cyrarix.Tools.PrintTicket.Remote
 		// read object
 		var versionData = new byte[8];
 		responseStream.Read(versionData, 0, versionData.Length);
+		response.Close();
 		// Pinned so the array's address stays fixed while PtrToStructure reads from it.
 		GCHandle handle = GCHandle.Alloc(versionData, GCHandleType.Pinned);
 		try 
@@ -68,8 +69,8 @@ namespace Cyrarix.Tools.PrintTicket.Remote
      public long GetFileSize(string remoteFileName) 
 	{
 		WebRequest request = WebRequest.Create(mService + "read?n=" + GetSafeFileName(remoteFileName));
-		WebResponse response = request.GetResponse();
-		return response.ContentLength;
+		using (WebResponse response = request.GetResponse())
+			return response.ContentLength;
     }
 
     void GetData(string targetFileName, Stream input)
