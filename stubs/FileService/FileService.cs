@@ -45,9 +45,10 @@ namespace FileService
             string name = context.Request.QueryString["n"];
             string operation = context.Request.Url.AbsolutePath;
             operation = operation.Substring(operation.LastIndexOf('/') + 1);
-            string path = string.IsNullOrEmpty(name) ? null : Path.Combine(folder, Path.GetFileName(name.Replace('\\', '/')));
+            string fileName = string.IsNullOrEmpty(name) ? "" : Path.GetFileName(name.Replace('\\', '/'));
+            string path = Path.Combine(folder, fileName);
             HttpListenerResponse response = context.Response;
-            if (path == null || Path.GetFileName(path).Length == 0)
+            if (fileName.Length == 0)
             {
                 response.StatusCode = 400;
             }

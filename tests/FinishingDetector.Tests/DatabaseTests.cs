@@ -61,7 +61,8 @@ namespace FinishingDetector.Tests
             }
             finally
             {
-                Registry.ClassesRoot.DeleteSubKeyTree("Installer", false);
+                Registry.ClassesRoot.DeleteSubKeyTree(products + @"\A1", false);
+                Registry.ClassesRoot.DeleteSubKeyTree(products + @"\B2", false);
             }
         }
 
