@@ -51,17 +51,20 @@ namespace FinishingDetector.Tests
         }
 
         [Fact]
-        public void AsynchronousUploadRaisesCompletion()
+        public void AsynchronousUploadReportsProgressAndCompletion()
         {
             string file = Path.Combine(Path.GetTempPath(), "async-upload.txt");
             System.IO.File.WriteAllText(file, "sent in the background");
             RemoteFile remote = new RemoteFile(mService);
             ManualResetEvent done = new ManualResetEvent(false);
             Exception error = null;
+            long sent = 0;
+            remote.UploadProgress += (s, e) => sent = e.BytesSent;
             remote.UploadCompleted += (s, e) => { error = e.Error; done.Set(); };
             Assert.True(remote.Write(file));
             Assert.True(done.WaitOne(10000));
             Assert.Null(error);
+            Assert.True(sent > 22);
             Assert.Equal(22, remote.GetFileSize("async-upload.txt"));
         }
 
