@@ -47,7 +47,10 @@ namespace FinishingDetector.Tests
             Assert.Equal(version.ToString(), remote.ReadFileVersion(Path.GetFileName(program)).ToString());
             Assert.True(remote.ReadFileVersion("plain upload.txt").IsZero);
             var missing = Assert.Throws<WebException>(() => remote.GetFileSize("never uploaded.txt"));
-            Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)missing.Response).StatusCode);
+            using (HttpWebResponse response = (HttpWebResponse)missing.Response)
+            {
+                Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+            }
         }
 
         [Fact]
