@@ -65,6 +65,10 @@ namespace FinishingDetector.Tests
             Assert.Equal(new[] { 6, 6, 0 }, drivers.Select(d => (int)d.Capabilities));
             Assert.Equal(0x0003000200010000UL, drivers[0].Version);
             Assert.Equal(Ticket, new StreamReader((Stream)drivers[1].PrintTicket).ReadToEnd());
+
+            loaded.Add(TicketIntegrationType.NotParsable, third);
+            Assert.True(PrintTicketBundle.IsHashCorrect(Save(loaded)));
+            Assert.ThrowsAny<IOException>(() => loaded.Save(Path.Combine(Path.GetTempPath(), "no-such-folder", "bundle.xml")));
         }
 
         [Fact]

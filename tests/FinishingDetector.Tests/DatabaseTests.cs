@@ -22,6 +22,7 @@ namespace FinishingDetector.Tests
         [Fact]
         public void XmlAndDllSourcesGiveTheSameDriversWithCapabilities()
         {
+            Assert.Equal(2, OpenXml().Drivers.Count());
             PrintTicketDatabase xml = OpenXml();
             PrintTicketDatabase dll = new PrintTicketDatabase(DatabaseType.EncryptedAndCompressedDll,
                 Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "database.dll"), Data("features.xml"), null);

@@ -64,6 +64,7 @@ namespace Cyrarix.Tools.PrintTicket
             }
 
             mXml.Load(existingDocument);
+            mHashNode = mXml.SelectSingleNode("/ticketBundle/hash");
             this.CheckDocument();
         }
 
@@ -223,6 +224,7 @@ namespace Cyrarix.Tools.PrintTicket
             catch (IOException ioex)
             {
                 Logging.GetLogger().Fatal(ioex.ToString());
+                throw;
             }
         }
 
@@ -236,6 +238,7 @@ namespace Cyrarix.Tools.PrintTicket
             catch (IOException ioex)
             {
                 Logging.GetLogger().Fatal(ioex.ToString());
+                throw;
             }
         }
 
@@ -263,6 +266,7 @@ namespace Cyrarix.Tools.PrintTicket
 
         private void FinalizeDocument()
         {
+            mHashNode.RemoveAll();
             (mHashNode as XmlElement).SetAttribute("value", GenerateHash(mXml));
 
             // remove remaining data if we are in preview-mode

@@ -171,6 +171,8 @@ namespace Cyrarix.Tools.PrintTicket
         {
             get
             {
+                // the indexer reads the summary while no driver is known
+                _ = this[null];
                 return new ReadOnlyCollection<PrintTicketDriverInfo>(mDrivers);
             }
         }
@@ -192,6 +194,7 @@ namespace Cyrarix.Tools.PrintTicket
             }
 
             string[] subKeyNames = root.GetSubKeyNames();
+            using (root)
             foreach(string subKey in subKeyNames) {
                 using (RegistryKey rk = root.OpenSubKey(subKey))
                 {
@@ -246,9 +249,12 @@ namespace Cyrarix.Tools.PrintTicket
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
 			
-			if (mSum.CanSeek) {
-				mSum.Position = 0;
+			if (!mSum.CanSeek) {
+				MemoryStream buffered = new MemoryStream();
+				StreamTools.CopyStream(mSum, buffered);
+				mSum = buffered;
 			}
+			mSum.Position = 0;
 
             doc.Load(mSum);
 			
@@ -271,8 +277,8 @@ namespace Cyrarix.Tools.PrintTicket
         {
             SHA1 m5 = SHA1.Create();
             ASCIIEncoding encoder = new ASCIIEncoding();
-            manufacturer = manufacturer.ToLower();
-            name = name.ToLower();
+            manufacturer = manufacturer.ToLowerInvariant();
+            name = name.ToLowerInvariant();
             byte[] stream = m5.ComputeHash(encoder.GetBytes(manufacturer + name));
             string id = BitConverter.ToString(stream).Replace("-", "").ToLower();
             if (mFeaturesDict.ContainsKey(id))
@@ -288,6 +294,7 @@ namespace Cyrarix.Tools.PrintTicket
 
         private void GenerateFeaturesLookupDictionary(XmlDocument doc)
         {
+            mFeaturesDict.Clear();
             XPathNavigator nav = doc.CreateNavigator();
             nav.MoveToRoot();
             XPathNodeIterator nl = nav.Select("//elem[@*]");
