@@ -30,6 +30,8 @@ namespace Cyrarix.FinishingDetector {
             v.Text = caption;
             v.pbIcon.Image = SystemIcons.Information.ToBitmap();
             v.ShowDialog();
+            v.pbIcon.Image.Dispose();
+            v.Dispose();
         }
 
         private void llLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {
