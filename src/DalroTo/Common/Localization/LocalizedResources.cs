@@ -154,9 +154,9 @@ namespace DalroTo.Common.Localization
         // Method    : Dispose
         // Parameter : y.A.
         // Reason    : Clean up all resources.
-        protected virtual void Dispose(bool a)
+        protected virtual void Dispose(bool disposing)
         {
-            if (a)
+            if (disposing)
             {
                 ReleaseManaged();
             }

@@ -102,9 +102,9 @@ namespace DalroTo.Common.Logging
                     // A missing or unloadable file throws here, and the catch below turns that
                     // into a logger that quietly does nothing.
                     nlogLib = Assembly.LoadFile(nlogLibraryPathName);
-                    Module dalroToModule = nlogLib.GetModule(NLogFileName);
-                    Type logMgrType = dalroToModule.GetType(NLogMgrName);
-                    Type loggerType = dalroToModule.GetType(NLoggerName);
+                    Module nlogModule = nlogLib.GetModule(NLogFileName);
+                    Type logMgrType = nlogModule.GetType(NLogMgrName);
+                    Type loggerType = nlogModule.GetType(NLoggerName);
 
                     // Slot order must follow LogLevel: 0 is the static GetLogger, and 1 to 5 are
                     // Trace through Fatal, each taking a single string.
@@ -208,9 +208,9 @@ namespace DalroTo.Common.Logging
         {
         }
 
-        protected virtual void Dispose(Boolean v)
+        protected virtual void Dispose(Boolean disposing)
         {
-            if (v)
+            if (disposing)
             {
                 InnerDispose();
             }
