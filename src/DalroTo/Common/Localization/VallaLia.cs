@@ -34,10 +34,10 @@ namespace DalroTo.Common.Localization
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "VallaLia.cpp", 45, "Language '{0}' configured.", strConfigLang);
 
             // Fall back if configured language is not supported by the system
-            CultureInfo[] installing = CultureInfo.GetCultures(CultureTypes.SpecificCultures);
-            for (int j = 0; j < installing.Length; j++)
+            CultureInfo[] cultures = CultureInfo.GetCultures(CultureTypes.SpecificCultures);
+            for (int j = 0; j < cultures.Length; j++)
             {
-                CultureInfo culture = installing[j];
+                CultureInfo culture = cultures[j];
 
                 // Matches the Windows three-letter language name without regard to case, for
                 // example "ENU" or "deu". The first match wins.
@@ -55,7 +55,6 @@ namespace DalroTo.Common.Localization
 
         protected static string GetLangConfig(bool skipModuleConfig, string callingAssembly)
         {
-            string strValLangEntry = DalroToLangValName;
             string strValLang = string.Empty;
             string strModuleFileExt = string.Empty;
 
@@ -110,7 +109,7 @@ namespace DalroTo.Common.Localization
 
                     // A value of any type other than string makes this cast throw. The finally
                     // block still closes every key that was opened.
-                    strValLang = (string)keys[i].GetValue(strValLangEntry);
+                    strValLang = (string)keys[i].GetValue(DalroToLangValName);
 
                     if (!string.IsNullOrEmpty(strValLang))
                     {
@@ -173,8 +172,6 @@ namespace DalroTo.Common.Localization
 
             try
             {
-                string strConfigEntryValue = ConfigNameLanguage;
-
                 ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap();
                 fileMap.ExeConfigFilename = configFile;
                 Configuration config = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
@@ -206,13 +203,13 @@ namespace DalroTo.Common.Localization
                             continue;
                         }
 
-                        IEnumerator settingElemts = clientSection.Settings.GetEnumerator();
-                        while (settingElemts.MoveNext())
+                        IEnumerator settingElements = clientSection.Settings.GetEnumerator();
+                        while (settingElements.MoveNext())
                         {
-                            SettingElement settingElement = (SettingElement)settingElemts.Current;
-                            if (string.Compare(settingElement.Name, strConfigEntryValue, true) == 0)
+                            SettingElement settingElement = (SettingElement)settingElements.Current;
+                            if (string.Compare(settingElement.Name, ConfigNameLanguage, true) == 0)
                             {
-                                string strValLang = (string)settingElement.Value.ValueXml.InnerText;
+                                string strValLang = settingElement.Value.ValueXml.InnerText;
                                 DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "VallaLia.cpp", 170, "Found language configuration '{0}' in configuration file '{1}'.", strValLang, configFile);
                                 return strValLang;
                             }
@@ -222,7 +219,7 @@ namespace DalroTo.Common.Localization
             }
             catch (System.Exception e)
             {
-                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "VallaLia.cpp", 179, "Error '{0}' occurred while parsing config file '{1}'.", e.Message.ToString(), configFile);
+                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "VallaLia.cpp", 179, "Error '{0}' occurred while parsing config file '{1}'.", e.Message, configFile);
             }
 
             return null;
