@@ -142,9 +142,6 @@ namespace Cyrarix.Tools.PrintTicket
 
                 hashNode.RemoveAll();
 
-                Stream output = new MemoryStream();
-                doc.Save(output);
-
                 return originalHash == GenerateHash(doc);
             }
             else

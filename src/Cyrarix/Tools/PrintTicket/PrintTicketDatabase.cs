@@ -98,12 +98,12 @@ namespace Cyrarix.Tools.PrintTicket
             byte[] data = new byte[size];
             Marshal.Copy(hResource, data, 0, (int)size);
 
-            Stream mStream = new MemoryStream(data);
+            Stream stream = new MemoryStream(data);
             if (decompress)
             {
-                return new GZipStream(mStream, CompressionMode.Decompress);
+                return new GZipStream(stream, CompressionMode.Decompress);
             }
-            return mStream;
+            return stream;
         }
     }
 
@@ -203,10 +203,7 @@ namespace Cyrarix.Tools.PrintTicket
                         continue;
                     }
                     // read relevant keys
-                    string productName;
-                    if ((productName = rk.GetValue("ProductName") as string) != null) {
-                        object oVersion = rk.GetValue("Version");
-                    }
+                    string productName = rk.GetValue("ProductName") as string;
                     if (productName != null && productName.StartsWith("DalroTo Update for Finishing Support",StringComparison.OrdinalIgnoreCase))
                     {
                         try
@@ -275,12 +272,12 @@ namespace Cyrarix.Tools.PrintTicket
 
         private PrinterCapability GetCapabilitiesFor(string manufacturer, string name)
         {
-            SHA1 m5 = SHA1.Create();
+            SHA1 sha1 = SHA1.Create();
             ASCIIEncoding encoder = new ASCIIEncoding();
             manufacturer = manufacturer.ToLowerInvariant();
             name = name.ToLowerInvariant();
-            byte[] stream = m5.ComputeHash(encoder.GetBytes(manufacturer + name));
-            string id = BitConverter.ToString(stream).Replace("-", "").ToLower();
+            byte[] hash = sha1.ComputeHash(encoder.GetBytes(manufacturer + name));
+            string id = BitConverter.ToString(hash).Replace("-", "").ToLower();
             if (mFeaturesDict.ContainsKey(id))
             {
                 return mFeaturesDict[id];

@@ -142,10 +142,10 @@ namespace Cyrarix.Tools.PrintTicket
 
         private static string GenerateIdentity(DRIVER_INFO_6 di)
         {
-            string mfrLow = di.pszMfgName;
-            string nameLow = di.pName;
+            string manufacturer = di.pszMfgName;
+            string name = di.pName;
 
-            return (mfrLow != null ? mfrLow.ToLower() : mfrLow) + "|" + (nameLow != null ? nameLow.ToLower() : nameLow);
+            return (manufacturer != null ? manufacturer.ToLower() : manufacturer) + "|" + (name != null ? name.ToLower() : name);
         }
 
 		/* Add a new driver info, using identity to identify a driver. If the driver for given identity is known, it is referenced. Else a new instance is created. */

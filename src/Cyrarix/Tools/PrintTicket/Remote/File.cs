@@ -35,7 +35,7 @@ namespace Cyrarix.Tools.PrintTicket.Remote
     public bool Write(string sourceFileName) 
 	{
 		try {
-            PostData2(sourceFileName);
+            PostFile(sourceFileName);
 		} catch (WebException ex) { Logging.GetLogger().Fatal(ex.ToString()); return false; }
 		return true;
     }
@@ -119,7 +119,7 @@ namespace Cyrarix.Tools.PrintTicket.Remote
     /// Sends the local file as a POST upload. Only the name after the last backslash is passed as
     /// n.
     /// </summary>
-    void PostData2(string sourceFileName)
+    void PostFile(string sourceFileName)
     {
 		using (WebClient webClient = new WebClient()) 
 		{
