@@ -40,10 +40,9 @@ namespace Cyrarix.FinishingDetector
 		public InfoForm()
 		{
 			this.InitializeComponent();
-			Label versionLabel = this.lPVersion;
 			// The resource text of lPVersion is a format string; {0} receives the assembly
 			// version.
-			versionLabel.Text = string.Format(versionLabel.Text, Assembly.GetExecutingAssembly().GetName().Version);
+			this.lPVersion.Text = string.Format(this.lPVersion.Text, Assembly.GetExecutingAssembly().GetName().Version);
 		}
 
 		private void InfoForm_Load(object sender, EventArgs e)
