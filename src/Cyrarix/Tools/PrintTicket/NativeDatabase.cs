@@ -9,12 +9,7 @@ namespace Cyrarix.Tools.PrintTicket
          */
         private void InitializeFromPlainXml(string fileName)
         {
-            MemoryStream ms = new MemoryStream();
-            using (FileStream fs = File.OpenRead(fileName))
-            {
-                StreamTools.CopyStream(fs, ms);
-            }
-            mSum = ms;
+            mSum = new MemoryStream(File.ReadAllBytes(fileName));
         }
     }
 }
